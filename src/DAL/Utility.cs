@@ -1,0 +1,6 @@
+namespace QLLINHKIEN.DAL
+{
+    class Utility
+    {
+    }
+}
