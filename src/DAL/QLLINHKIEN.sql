@@ -31,8 +31,6 @@ as
 	delete from KHUYENMAI
 	where MaMH = @mamh and NgayBatDau = convert(datetime, @ngaybatdau, 103) and NgayKetThuc = convert(datetime, @ngayketthuc, 103)
 go
-insert into MATHANG values ('LK01', N'Điện trở 10kΩ')
-insert into MATHANG values ('LK02', N'Tụ điện 100µF')
-insert into MATHANG values ('LK03', N'Transistor C1815')
-insert into MATHANG values ('LK04', N'Vi điều khiển ATmega328P')
+insert into MATHANG values ('LK01', N'Điện trở 10kΩ'), ('LK02', N'Tụ điện 100µF'),
+	('LK03', N'Transistor C1815'), ('LK04', N'Vi điều khiển ATmega328P')
 go
