@@ -32,5 +32,5 @@ as
 	where MaMH = @mamh and NgayBatDau = convert(datetime, @ngaybatdau, 103) and NgayKetThuc = convert(datetime, @ngayketthuc, 103)
 go
 insert into MATHANG values ('LK01', N'Điện trở 10kΩ'), ('LK02', N'Tụ điện 100µF'),
-	('LK03', N'Transistor C1815'), ('LK04', N'Vi điều khiển ATmega328P')
+	('LK03', N'Transistor C1815'), ('LK04', N'Vi điều khiển ATmega328P'), ('LK05', N'Cảm biến DHT11')
 go
