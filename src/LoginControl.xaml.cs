@@ -29,11 +29,11 @@ namespace QLLinhKien
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-
+            Window.GetWindow(this).Close();
         }
         private void Grid_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-
+            Window.GetWindow(this).DragMove();
         }
         #endregion
     }
