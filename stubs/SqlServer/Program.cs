@@ -119,23 +119,15 @@ namespace SqlServerStub
             type = 0;
             do
             {
-                if (!ReadFully(stream, header, 8))
+                if (stream.Read(header, 0, 1) == 0)
                     return null;
+                stream.ReadExactly(header, 1, 7);
                 type = header[0];
                 byte[] payload = new byte[(header[2] << 8 | header[3]) - 8];
-                if (!ReadFully(stream, payload, payload.Length))
-                    return null;
+                stream.ReadExactly(payload);
                 message.Write(payload, 0, payload.Length);
             } while ((header[1] & 0x01) == 0);
             return message.ToArray();
-        }
-
-        static bool ReadFully(Stream stream, byte[] buffer, int count)
-        {
-            for (int read = 0, n; read < count; read += n)
-                if ((n = stream.Read(buffer, read, count - read)) == 0)
-                    return false;
-            return true;
         }
 
         static void WriteMessage(Stream stream, byte[] payload)
