@@ -74,7 +74,7 @@ namespace QLLinhKien
                 ScreenSwitchStoryboard.Stop(this);
             }
 
-            var threePage = new Thickness(0, 0, 0, 0);
+            var centerPage = new Thickness(0, 0, 0, 0);
             var toLeftPage = new Thickness(-Width, 0, Width, 0);
             var toRightPage = new Thickness(Width, 0, -Width, 0);
 
@@ -102,7 +102,7 @@ namespace QLLinhKien
             // there.
             Storyboard.SetTargetName(currentMovement, current.Name);
             Storyboard.SetTargetProperty(currentMovement, new PropertyPath("(FrameworkElement.Margin)"));
-            currentMovement.KeyFrames.Add(new SplineThicknessKeyFrame(threePage, zeroKeyTime));
+            currentMovement.KeyFrames.Add(new SplineThicknessKeyFrame(centerPage, zeroKeyTime));
             currentMovement.KeyFrames.Add(new SplineThicknessKeyFrame(toLeft ? toRightPage : toLeftPage, fullKeyTime));
 
             //movement for pushing the new screen in the window
@@ -113,7 +113,7 @@ namespace QLLinhKien
             Storyboard.SetTargetName(nextMovement, next.Name);
             Storyboard.SetTargetProperty(nextMovement, new PropertyPath("(FrameworkElement.Margin)"));
             nextMovement.KeyFrames.Add(new SplineThicknessKeyFrame(toLeft ? toLeftPage : toRightPage, zeroKeyTime));
-            nextMovement.KeyFrames.Add(new SplineThicknessKeyFrame(threePage, fullKeyTime));
+            nextMovement.KeyFrames.Add(new SplineThicknessKeyFrame(centerPage, fullKeyTime));
 
             marginAnimation.Children.Add(currentMovement);
             marginAnimation.Children.Add(nextMovement);
