@@ -55,13 +55,13 @@ namespace QLLINHKIEN.BLL
             getData.MyExecuteNonQuery("updateKM", p);
         }
 
-        public void deleteKM(string mamh, string ngaybatdau, string ngaykethuc)
+        public void deleteKM(string mamh, string ngaybatdau, string ngayketthuc)
         {
             SqlParameter[] p = new SqlParameter[3];
             p[0] = new SqlParameter("@mamh", mamh);
             // Sent as text too, so no parsing happens here.
             p[1] = new SqlParameter("@ngaybatdau", ngaybatdau);
-            p[2] = new SqlParameter("@ngayketthuc", ngaykethuc);
+            p[2] = new SqlParameter("@ngayketthuc", ngayketthuc);
             getData.MyExecuteNonQuery("deleteKM", p);
         }
     }
